@@ -115,7 +115,7 @@ namespace LanlaLix
                 {
                     _handler.GoBack("false", "");
                 };
-                _handler.LoadString(html, url, false, Breeze.Model.OpenDirection.Right);
+                _handler.LoadString(html, url, false, OpenDirection.Right);
 
                 _handler.OnLoadCompleted += (s, e) =>
                 {
@@ -130,7 +130,7 @@ namespace LanlaLix
                     _handler.GoBack("false", "");
                 };
 
-                _handler.LoadUrl(url, false, Breeze.Model.OpenDirection.Right);
+                _handler.LoadUrl(url, false, OpenDirection.Right);
 
                 _handler.OnLoadCompleted += (s, e) =>
                 {
@@ -139,7 +139,7 @@ namespace LanlaLix
             }
             else
             {
-                _handler.LoadUrl(WebEventHandlerBase.homeUrl, true, Breeze.Model.OpenDirection.Right);
+                _handler.LoadUrl(WebEventHandlerBase.homeUrl, true, OpenDirection.Right);
             }
 
             _handler.OnLoadStarted += (s, e) =>
@@ -163,7 +163,7 @@ namespace LanlaLix
                     else
                         returnUrl = WebEventHandlerBase.Host + returnUrl;
                 }
-                _handler.LoadUrl(returnUrl, true, Breeze.Model.OpenDirection.Right);
+                _handler.LoadUrl(returnUrl, true, OpenDirection.Right);
             }
         }
 
@@ -503,20 +503,20 @@ namespace LanlaLix
             base.OnDestroy();
         }
 
-        public void OpenUrlInNewWindow(string url, Breeze.Model.OpenDirection direction)
+        public void OpenUrlInNewWindow(string url, OpenDirection direction)
         {
             var intent = new Intent();
             intent.PutExtra("url", url);
             intent.SetClass(this, this.Class);
             if (url.Contains("nav=no"))
                 intent.PutExtra("showtoolbar", -1);
-            else if (direction == Breeze.Model.OpenDirection.Bottom)
+            else if (direction == OpenDirection.Bottom)
                 intent.PutExtra("showtoolbar", 0);
             else
                 intent.PutExtra("showtoolbar", 1);
 
             this.StartActivity(intent);
-            if (direction == Breeze.Model.OpenDirection.Bottom)
+            if (direction == OpenDirection.Bottom)
             {
                 this.OverridePendingTransition(Resource.Animation.PushBottomIn, 0);
             }
@@ -531,7 +531,7 @@ namespace LanlaLix
             }
         }
 
-        public void LoadUrl(string url, bool newWindow, Breeze.Model.OpenDirection direction = Breeze.Model.OpenDirection.Right)
+        public void LoadUrl(string url, bool newWindow, OpenDirection direction = OpenDirection.Right)
         {
             if (newWindow)
             {
@@ -550,7 +550,7 @@ namespace LanlaLix
             _webView.Reload();
         }
 
-        public void LoadHtml(string html, string url, bool newWindow, Breeze.Model.OpenDirection direction = Breeze.Model.OpenDirection.Right)
+        public void LoadHtml(string html, string url, bool newWindow, OpenDirection direction = OpenDirection.Right)
         {
             if (newWindow)
             {
