@@ -145,9 +145,9 @@ namespace LanlaLix
 		public override void LoadString(string html, string url, bool newWindow = true, OpenDirection direction = OpenDirection.Right)
 		{
             _activity.LoadHtml(html, url, newWindow, direction);
-            // The window loads first and the base class is told afterwards, so it sees the load as
-            // already requested.
-            base.LoadString(html, url);
+            // The window loads first and the base class is told afterwards, with the same window and
+            // direction, so it pushes history only for a new window and keeps the current URL otherwise.
+            base.LoadString(html, url, newWindow, direction);
 		}
 
 		public override void ShowWindowFromBottomToTop(string url)
