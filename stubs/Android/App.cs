@@ -85,7 +85,7 @@ namespace Android.App
         public void OverridePendingTransition(int enterAnim, int exitAnim)
         {
             foreach (var anim in new[] { enterAnim, exitAnim }.Where(a => a != 0))
-                Android.Views.Animations.AnimationUtils.LoadAnimation(this, anim);
+                Phone.Transition += " " + Android.Views.Animations.AnimationUtils.LoadAnimation(this, anim).Name;
         }
     }
 

@@ -59,6 +59,8 @@ namespace StandIn
         public static bool GpsEnabled { get; set; } = true;
         public static Android.Locations.Location LastFix { get; private set; }
         public static ZXing.Mobile.MobileBarcodeScanner Scanner { get; set; }
+        /// <summary>The animations that the app asked for the next window change.</summary>
+        public static string Transition { get; set; }
 
         public static int Run(Assembly app, string[] args, TextReader input, TextWriter output)
         {
@@ -247,11 +249,18 @@ namespace StandIn
             if (requestCode >= 0) { activity.Caller = caller; activity.RequestCode = requestCode; activity.ResultFragment = fragment; }
             var below = Top;
             Activities.Add(activity);
-            Print("activity", "started " + intent.Component.Name + (intent.GetStringExtra("url") is string url ? " " + url : ""));
+            Print("activity", "started " + intent.Component.Name + (intent.GetStringExtra("url") is string url ? " " + url : "") + Transitioned());
             if (below != null && Resumed == below) Pause(below);
             activity.OnCreate(null);
             if (activity is FragmentActivity fragments) foreach (var host in fragments.TabHosts) host.Attach();
             if (!activity.IsFinishing) Resume(activity);
+        }
+
+        static string Transitioned()
+        {
+            var shown = Transition == null ? "" : " (animated:" + Transition + ")";
+            Transition = null;
+            return shown;
         }
 
         static void Resume(Activity activity)
@@ -278,7 +287,7 @@ namespace StandIn
                 var wasTop = Top == activity;
                 if (!Activities.Remove(activity)) return;
                 if (Resumed == activity) Pause(activity);
-                Print("activity", "finished " + activity.GetType().Name);
+                Print("activity", "finished " + activity.GetType().Name + Transitioned());
                 activity.OnDestroy();
                 if (Activities.Count == 0)
                 {
@@ -427,6 +436,8 @@ namespace StandIn
         public static (string Mime, string Body) Fetch(string url)
         {
             var response = Http.GetAsync(url).GetAwaiter().GetResult();
+            if (response.Headers.TryGetValues("Set-Cookie", out var cookies))
+                foreach (var cookie in cookies) CookieManager.Instance.SetCookie(url, cookie.Split(';')[0]);
             return (response.Content.Headers.ContentType?.MediaType, response.Content.ReadAsStringAsync().GetAwaiter().GetResult());
         }
 
@@ -505,7 +516,11 @@ namespace StandIn
             var web = TopWebView();
             var response = web.Client.ShouldInterceptRequest(web, new WebResourceRequest(url, false));
             string mime, body;
-            if (response != null) (mime, body) = (response.MimeType, new StreamReader(response.Data).ReadToEnd());
+            if (response != null)
+            {
+                mime = response.MimeType + (response.ResponseHeaders == null ? "" : " [" + string.Join(", ", response.ResponseHeaders.Select(h => h.Key + ": " + h.Value)) + "]");
+                body = new StreamReader(response.Data).ReadToEnd();
+            }
             else
             {
                 try { (mime, body) = Fetch(url); }
@@ -525,14 +540,14 @@ namespace StandIn
             {
                 var title = toolbar.All().OfType<TextView>().FirstOrDefault()?.Text;
                 var button = activity.OptionsMenu.Items.FirstOrDefault();
-                Print("screen", $"toolbar shown: title '{title}{toolbar.Title}', colour {toolbar.BackgroundColor}, logo {toolbar.Logo}, navigation {toolbar.NavigationIcon}"
+                Print("screen", $"toolbar shown: title '{title}{toolbar.Title}', colour {toolbar.BackgroundColor?.ToString() ?? "default"}, logo {toolbar.Logo}, navigation {toolbar.NavigationIcon}"
                     + (button == null ? ", no button" : $", button '{button.Title}' icon {Path.GetFileName(button.Icon?.Path)}"));
             }
             else Print("screen", "toolbar hidden");
             var root = views.FirstOrDefault(v => v.Id == ResourceIdOrZero("@id/root"));
             if (root?.BackgroundColor != null) Print("screen", $"root colour {root.BackgroundColor}");
             var web = views.OfType<WebView>().FirstOrDefault();
-            if (web != null) Print("screen", $"web view {web.Url} '{web.Title}', height {(web.LayoutParameters.Height < 0 ? "match_parent" : web.LayoutParameters.Height.ToString())}");
+            if (web != null) Print("screen", $"web view {web.Url} '{web.Title}', height {(web.LayoutParameters.Height < 0 ? "match_parent" : web.LayoutParameters.Height.ToString())}, cookies {CookieManager.Instance.GetCookie(web.Url) ?? "none"}");
             var progress = views.OfType<ProgressBar>().FirstOrDefault();
             if (progress != null) Print("screen", "progress " + progress.Visibility);
             var host = views.OfType<TabHost>().FirstOrDefault();

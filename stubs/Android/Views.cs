@@ -249,12 +249,17 @@ namespace Android.Views.Animations
 {
     public class Animation : Java.Lang.Object
     {
-        internal XDocument Definition;
+        internal string Name;
     }
 
     public static class AnimationUtils
     {
-        public static Animation LoadAnimation(Context context, int id) => new Animation { Definition = XDocument.Load(Phone.ResourceFile(id)) };
+        public static Animation LoadAnimation(Context context, int id)
+        {
+            var file = Phone.ResourceFile(id);
+            XDocument.Load(file);
+            return new Animation { Name = System.IO.Path.GetFileNameWithoutExtension(file) };
+        }
     }
 }
 

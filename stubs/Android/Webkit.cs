@@ -49,7 +49,7 @@ namespace Android.Webkit
 
         public void EvaluateJavascript(string script, IValueCallback resultCallback)
         {
-            Phone.Print("js", script.Trim().Replace("\r", "").Replace("\n", "\\n"));
+            Phone.Print("js", script.Trim().Replace("\r", "").Replace("\n", "\\n") + " (in " + Url + ")");
             Phone.Post(() => resultCallback?.OnReceiveValue(new Java.Lang.String("null")));
         }
 
@@ -164,13 +164,16 @@ namespace Android.Webkit
         public void SetAcceptCookie(bool accept) { AcceptCookie = accept; }
         public void RemoveAllCookie() => _cookies.Clear();
 
+        /// <summary>Cookies belong to a host: a URL or a bare domain names it.</summary>
+        static string Host(string url) => url.Contains("://") ? new Uri(url).Host : url.TrimStart('.');
+
         public void SetCookie(string url, string value)
         {
-            if (!_cookies.TryGetValue(url, out var list)) _cookies[url] = list = new List<string>();
+            if (!_cookies.TryGetValue(Host(url), out var list)) _cookies[Host(url)] = list = new List<string>();
             list.RemoveAll(c => c.Split('=')[0] == value.Split('=')[0]);
             list.Add(value);
         }
 
-        public string GetCookie(string url) => _cookies.TryGetValue(url, out var list) && list.Count > 0 ? string.Join("; ", list) : null;
+        public string GetCookie(string url) => _cookies.TryGetValue(Host(url), out var list) && list.Count > 0 ? string.Join("; ", list) : null;
     }
 }
