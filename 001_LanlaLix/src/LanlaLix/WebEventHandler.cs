@@ -479,9 +479,7 @@ namespace LanlaLix
 			{
 				bundle.PutString("imageUrl", image);
 				bundle.PutInt("req_type", 1);
-				// Casting CurrentActivity to MainActivity throws if the current activity is any
-				// other type.
-				Tencent.ShareToQQ(CurrentActivity, bundle, (MainActivity)CurrentActivity);
+				Tencent.ShareToQQ(CurrentActivity, bundle, CurrentActivity as Com.Tencent.Tauth.IUiListener);
 			}
 			else
 			{
@@ -489,7 +487,7 @@ namespace LanlaLix
 				images.Add(image);
 				bundle.PutStringArrayList("imageUrl", images);
 				bundle.PutInt("req_type", 1);
-				Tencent.ShareToQzone(CurrentActivity, bundle, (MainActivity)CurrentActivity);
+				Tencent.ShareToQzone(CurrentActivity, bundle, CurrentActivity as Com.Tencent.Tauth.IUiListener);
 			}
 		}
 
