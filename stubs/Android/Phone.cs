@@ -482,7 +482,8 @@ namespace StandIn
                     button.Handler?.Invoke(dialog, new DialogClickEventArgs());
                     break;
                 case "allow": case "deny":
-                    if (_pendingPermission.Activity == null && _pendingApp.Activity != null) AnswerApp(verb == "allow" ? Result.Ok : Result.Canceled, null);
+                    // With no permission asked, the user answers the sign-in app that is open.
+                    if (_pendingPermission.Activity == null && _pendingApp.Activity != null) AnswerApp(Result.Ok, verb == "allow" ? null : new Intent().PutExtra("error", "access_denied"));
                     else AnswerPermission(verb == "allow");
                     break;
                 case "pick": AnswerApp(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(arg)))); break;

@@ -1,7 +1,7 @@
 // Stand-in for the Weibo SDK's own types behind 002_Com's interfaces: RegisterApp keeps the
 // AuthInfo; ShareMessage prints the message; Authorize opens the Weibo app for a result on the
-// registered activity, and AuthorizeCallback hands the listener a new Oauth2AccessToken, or
-// OnCancel when the user backs out.
+// registered activity, and AuthorizeCallback hands the listener a new Oauth2AccessToken, an error
+// when the user refuses, or OnCancel when the user backs out.
 using System;
 using Android.App;
 using Android.Content;
@@ -123,7 +123,8 @@ namespace Com.Sina.Weibo.Sdk.Openapi
             public void AuthorizeCallback(int requestCode, int resultCode, Intent data)
             {
                 if (requestCode != RequestAuthorize || _listener == null) return;
-                if (resultCode == (int)Result.Ok) _listener.OnComplete(new Oauth2AccessToken { AccessToken = Guid.NewGuid().ToString("N") });
+                if (data?.GetStringExtra("error") is string error) _listener.OnError(new Common.UiError { ErrorCode = -1, ErrorMessage = error });
+                else if (resultCode == (int)Result.Ok) _listener.OnComplete(new Oauth2AccessToken { AccessToken = Guid.NewGuid().ToString("N") });
                 else _listener.OnCancel();
             }
 

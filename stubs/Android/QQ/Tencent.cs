@@ -1,5 +1,6 @@
 // Stand-in for the QQ SDK (Com.Tencent.Tauth): shares are printed; a login opens the QQ app for a
-// result, and OnActivityResultData hands the listener the JSON answer with a new access_token.
+// result, and OnActivityResultData hands the listener the JSON answer with a new access_token,
+// an error when the user refuses, or a cancel when the user backs out.
 using System;
 using Android.App;
 using Android.Content;
@@ -46,7 +47,8 @@ namespace Com.Tencent.Tauth
         public static bool OnActivityResultData(int requestCode, int resultCode, Intent data, IUiListener listener)
         {
             if (requestCode != RequestLogin) return false;
-            if (resultCode == (int)Result.Ok) listener.OnComplete(new Java.Lang.String($"{{\"ret\":0,\"access_token\":\"{Guid.NewGuid():N}\"}}"));
+            if (data?.GetStringExtra("error") is string error) listener.OnError(new UiError { ErrorCode = -1, ErrorMessage = error });
+            else if (resultCode == (int)Result.Ok) listener.OnComplete(new Java.Lang.String($"{{\"ret\":0,\"access_token\":\"{Guid.NewGuid():N}\"}}"));
             else listener.OnCancel();
             return true;
         }
