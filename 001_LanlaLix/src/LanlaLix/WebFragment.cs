@@ -243,5 +243,19 @@ namespace LanlaLix
         {
             _progress.Visibility = ViewStates.Gone;
         }
+
+        public override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            if (requestCode == MainActivity.FILECHOOSER_RESULTCODE)
+            {
+                Android.Net.Uri result = data == null || resultCode != Result.Ok ? null : data.Data;
+                if (_handler.FileChooserCallback != null && result != null)
+                {
+                    _handler.FileChooserCallback.OnReceiveValue(new Android.Net.Uri[] { result });
+                    _handler.FileChooserCallback = null;
+                }
+            }
+        }
     }
 }
