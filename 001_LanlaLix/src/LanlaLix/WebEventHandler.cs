@@ -653,10 +653,8 @@ namespace LanlaLix
                 var location = locationManager.GetLastKnownLocation(provider);
                 if (location != null)
                 {
-                    // Formats, for example, {"lat":31.2,"long":121.4}. Number formatting follows
-                    // the current culture, so a comma decimal separator would produce invalid
-                    // JSON.
-                    return $"{{\"lat\":{location.Latitude},\"long\":{location.Longitude}}}";
+                    // Formats, for example, {"lat":31.2,"long":121.4}.
+                    return FormattableString.Invariant($"{{\"lat\":{location.Latitude},\"long\":{location.Longitude}}}");
                 }
             }
             return string.Empty;
