@@ -56,8 +56,9 @@ namespace StandIn
         public static Activity Resumed { get; private set; }
         public static List<AlertDialog> Dialogs { get; } = new List<AlertDialog>();
         public static int KeyboardHeight { get; private set; }
-        public static bool GpsEnabled { get; set; } = true;
-        public static Android.Locations.Location LastFix { get; private set; }
+        public static bool GpsEnabled { get; private set; } = true;
+        /// <summary>The last known fix of each location provider.</summary>
+        public static Dictionary<string, Android.Locations.Location> Fixes { get; } = new Dictionary<string, Android.Locations.Location>();
         public static ZXing.Mobile.MobileBarcodeScanner Scanner { get; set; }
         /// <summary>The animations that the app asked for the next window change.</summary>
         public static string Transition { get; set; }
@@ -498,8 +499,12 @@ namespace StandIn
                     break;
                 case "scan": Scanner?.Frame(arg); break;
                 case "location":
-                    var fix = arg.Split(' ').Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-                    LastFix = new Android.Locations.Location { Latitude = fix[0], Longitude = fix[1] };
+                    // `location LAT LONG network`: GPS is off and only the network knows the fix.
+                    var fix = arg.Split(' ');
+                    GpsEnabled = fix.Length < 3;
+                    Fixes.Clear();
+                    foreach (var provider in GpsEnabled ? new[] { "gps", "network" } : new[] { fix[2] })
+                        Fixes[provider] = new Android.Locations.Location { Latitude = double.Parse(fix[0], CultureInfo.InvariantCulture), Longitude = double.Parse(fix[1], CultureInfo.InvariantCulture) };
                     break;
                 case "keyboard": KeyboardHeight = int.Parse(arg); break;
                 default: Print("error", "unknown command " + verb); break;

@@ -75,6 +75,6 @@ namespace Android.Locations
 
         public bool IsProviderEnabled(string provider) => provider == GpsProvider ? Phone.GpsEnabled : true;
 
-        public Location GetLastKnownLocation(string provider) => Phone.LastFix;
+        public Location GetLastKnownLocation(string provider) => Phone.Fixes.TryGetValue(provider, out var fix) ? fix : null;
     }
 }
