@@ -18,7 +18,9 @@ namespace LanlaLix.Tests
             return dir;
         }
 
-        public static string Run(string dataDir, params string[] commands)
+        public static string Run(string dataDir, params string[] commands) => RunInCulture(null, dataDir, commands);
+
+        public static string RunInCulture(string culture, string dataDir, params string[] commands)
         {
             var start = new ProcessStartInfo("dotnet")
             {
@@ -26,6 +28,7 @@ namespace LanlaLix.Tests
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            if (culture != null) start.Environment["LC_ALL"] = culture;
             foreach (var arg in new[] { "exec", Path.Combine(AppContext.BaseDirectory, "Device.dll"), "--data", dataDir }) start.ArgumentList.Add(arg);
             using var process = Process.Start(start);
             var error = process.StandardError.ReadToEndAsync();
@@ -35,6 +38,18 @@ namespace LanlaLix.Tests
             Assert.True(process.WaitForExit(120000), "the device did not stop");
             Assert.True(process.ExitCode == 0, output + error.Result);
             return output;
+        }
+
+        /// <summary>A camera frame showing a QR code of the text: a binary greyscale PGM.</summary>
+        public static string QrFrame(string text)
+        {
+            var writer = new ZXing.BarcodeWriterPixelData { Format = ZXing.BarcodeFormat.QR_CODE, Options = new ZXing.Common.EncodingOptions { Width = 200, Height = 200, Margin = 2 } };
+            var pixels = writer.Write(text);
+            var path = Path.Combine(NewDataFolder(), "frame.pgm");
+            using var file = File.Create(path);
+            file.Write(System.Text.Encoding.ASCII.GetBytes($"P5\n{pixels.Width} {pixels.Height}\n255\n"));
+            for (var i = 0; i < pixels.Width * pixels.Height; i++) file.WriteByte(pixels.Pixels[i * 4]);
+            return path;
         }
     }
 }
