@@ -52,11 +52,6 @@ namespace Android.App
         public bool IsFinishing { get; internal set; }
         public override Context ApplicationContext => Android.App.Application.Context;
 
-        internal Activity Caller;
-        internal int RequestCode = -1;
-        internal Android.Support.V4.App.Fragment ResultFragment;
-        internal Result ResultCode = Result.Canceled;
-        internal Intent ResultData;
         internal readonly Menu OptionsMenu = new Menu();
 
         public Activity() { Window = new Window(this); }
@@ -73,7 +68,6 @@ namespace Android.App
         public virtual void OnBackPressed() => Finish();
         public virtual void Finish() => Phone.Finish(this);
 
-        public void SetResult(Result resultCode, Intent data) { ResultCode = resultCode; ResultData = data; }
         public void StartActivityForResult(Intent intent, int requestCode) => Phone.StartActivity(this, intent, requestCode, null);
         public void RunOnUiThread(Action action) => Phone.RunOnUiThread(action);
         public void SetContentView(int layoutResID) => Window.SetContent(LayoutInflater.From(this).Inflate(layoutResID, null));

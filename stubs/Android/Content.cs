@@ -13,7 +13,7 @@ namespace Android.Content
     public enum FileCreationMode { Private = 0 }
 
     [Flags]
-    public enum ActivityFlags { GrantReadUriPermission = 1, NewTask = 0x10000000, ClearTop = 0x4000000 }
+    public enum ActivityFlags { GrantReadUriPermission = 1, ClearTop = 0x4000000 }
 
     public abstract class Context : Java.Lang.Object
     {
@@ -180,10 +180,7 @@ namespace Android.Content.PM
         public string VersionName { get; internal set; }
     }
 
-    public class ResolveInfo : Java.Lang.Object
-    {
-        public string App { get; internal set; }
-    }
+    public class ResolveInfo : Java.Lang.Object { }
 
     public class PackageManager : Java.Lang.Object
     {
@@ -194,8 +191,7 @@ namespace Android.Content.PM
 
         public IList<ResolveInfo> QueryIntentActivities(Intent intent, PackageInfoFlags flags)
         {
-            var app = Phone.AppFor(intent);
-            return app == null ? new List<ResolveInfo>() : new List<ResolveInfo> { new ResolveInfo { App = app } };
+            return Phone.AppFor(intent) == null ? new List<ResolveInfo>() : new List<ResolveInfo> { new ResolveInfo() };
         }
     }
 }

@@ -236,10 +236,10 @@ namespace StandIn
         {
             var caller = from as Activity ?? Top;
             if (intent.Component == null) OtherApp(caller, fragment, intent, requestCode);
-            else Post(() => Launch(intent, caller, requestCode, fragment));
+            else Post(() => Launch(intent));
         }
 
-        static void Launch(Intent intent, Activity caller, int requestCode, Fragment fragment)
+        static void Launch(Intent intent)
         {
             var attribute = intent.Component.GetCustomAttribute<ActivityAttribute>();
             if (attribute?.Theme != null) ResourceValue(ResourceId(attribute.Theme));
@@ -247,7 +247,6 @@ namespace StandIn
             var activity = (Activity)Activator.CreateInstance(intent.Component);
             activity.Intent = intent;
             activity.RequestedOrientation = attribute?.ScreenOrientation ?? ScreenOrientation.Unspecified;
-            if (requestCode >= 0) { activity.Caller = caller; activity.RequestCode = requestCode; activity.ResultFragment = fragment; }
             var below = Top;
             Activities.Add(activity);
             Print("activity", "started " + intent.Component.Name + (intent.GetStringExtra("url") is string url ? " " + url : "") + Transitioned());
@@ -295,10 +294,7 @@ namespace StandIn
                     Print("activity", "none left: the app is closed");
                     return;
                 }
-                if (!wasTop) return;
-                var top = Top;
-                if (activity.Caller == top) Deliver(top, activity.ResultFragment, activity.RequestCode, activity.ResultCode, activity.ResultData);
-                Resume(top);
+                if (wasTop) Resume(Top);
             });
         }
 

@@ -115,8 +115,7 @@ namespace Android.Support.V7.App
 {
     public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
     {
-        public Android.Support.V7.Widget.Toolbar SupportActionBar { get; private set; }
-        public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar toolbar) { SupportActionBar = toolbar; }
+        public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar toolbar) { }
     }
 }
 

@@ -160,8 +160,7 @@ namespace Android.Webkit
 
         public static CookieManager Instance { get; } = new CookieManager();
 
-        public bool AcceptCookie { get; private set; }
-        public void SetAcceptCookie(bool accept) { AcceptCookie = accept; }
+        public void SetAcceptCookie(bool accept) { }
         public void RemoveAllCookie() => _cookies.Clear();
 
         /// <summary>Cookies belong to a host: a URL or a bare domain names it.</summary>
