@@ -461,7 +461,12 @@ namespace StandIn
                     if (!web.Client.ShouldOverrideUrlLoading(web, new WebResourceRequest(arg, true))) web.LoadUrl(arg);
                     break;
                 case "request": Request(arg); break;
-                case "tab": Top.Window.DecorView.All().OfType<TabHost>().First().TabWidget.GetChildAt(int.Parse(arg)).PerformClick(); break;
+                case "tab":
+                    var tabs = Top.Window.DecorView.All().OfType<TabHost>().First().TabWidget;
+                    var index = int.Parse(arg);
+                    if (index >= 0 && index < tabs.TabCount) tabs.GetChildAt(index).PerformClick();
+                    else Print("error", $"no tab {arg}: the screen has {tabs.TabCount}");
+                    break;
                 case "click": Top.FindViewById(ResourceId("@id/" + arg)).PerformClick(); break;
                 case "nav": Top.Window.DecorView.All().OfType<Toolbar>().First().PerformNavigationClick(); break;
                 case "button":
@@ -469,7 +474,9 @@ namespace StandIn
                     item.Listener?.OnMenuItemClick(item);
                     break;
                 case "back":
-                    if (Dialogs.Count > 0) Dialogs.RemoveAt(Dialogs.Count - 1);
+                    // The camera is a screen of its own over the app: back closes it with no result.
+                    if (Scanner != null) Scanner.Cancel();
+                    else if (Dialogs.Count > 0) Dialogs.RemoveAt(Dialogs.Count - 1);
                     else Top.OnBackPressed();
                     break;
                 case "dialog":
@@ -484,7 +491,10 @@ namespace StandIn
                     else AnswerPermission(verb == "allow");
                     break;
                 case "pick": AnswerApp(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(arg)))); break;
-                case "cancel": AnswerApp(Result.Canceled, null); break;
+                case "cancel":
+                    if (Scanner != null) Scanner.Cancel();
+                    else AnswerApp(Result.Canceled, null);
+                    break;
                 case "choose":
                     web = TopWebView();
                     web.ChromeClient.OnShowFileChooser(web, new FileInput(), new WebChromeClient.FileChooserParams());
