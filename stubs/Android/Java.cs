@@ -98,6 +98,11 @@ namespace Java.Lang
         public NoSuchFieldException(string name) : base(name) { }
     }
 
+    public class NoSuchMethodException : System.Exception
+    {
+        public NoSuchMethodException(string name) : base(name) { }
+    }
+
     public class Class : Object
     {
         internal System.Type Type { get; }
@@ -110,7 +115,7 @@ namespace Java.Lang
 
         public Reflect.Field GetField(string name) => throw new NoSuchFieldException(name);
         public Reflect.Field GetDeclaredField(string name) => throw new NoSuchFieldException(name);
-        public Reflect.Method GetMethod(string name, params Class[] parameterTypes) => throw new NoSuchFieldException(name);
+        public Reflect.Method GetMethod(string name, params Class[] parameterTypes) => throw new NoSuchMethodException(name);
     }
 }
 

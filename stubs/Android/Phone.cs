@@ -473,10 +473,13 @@ namespace StandIn
                     var item = Top.OptionsMenu.Items.First();
                     item.Listener?.OnMenuItemClick(item);
                     break;
+                case "back" when Scanner != null:
+                case "cancel" when Scanner != null:
+                    // The camera is a screen of its own over the app: back or cancel closes it with no result.
+                    Scanner.Cancel();
+                    break;
                 case "back":
-                    // The camera is a screen of its own over the app: back closes it with no result.
-                    if (Scanner != null) Scanner.Cancel();
-                    else if (Dialogs.Count > 0) Dialogs.RemoveAt(Dialogs.Count - 1);
+                    if (Dialogs.Count > 0) Dialogs.RemoveAt(Dialogs.Count - 1);
                     else Top.OnBackPressed();
                     break;
                 case "dialog":
@@ -491,10 +494,7 @@ namespace StandIn
                     else AnswerPermission(verb == "allow");
                     break;
                 case "pick": AnswerApp(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(arg)))); break;
-                case "cancel":
-                    if (Scanner != null) Scanner.Cancel();
-                    else AnswerApp(Result.Canceled, null);
-                    break;
+                case "cancel": AnswerApp(Result.Canceled, null); break;
                 case "choose":
                     web = TopWebView();
                     web.ChromeClient.OnShowFileChooser(web, new FileInput(), new WebChromeClient.FileChooserParams());

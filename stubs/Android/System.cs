@@ -48,7 +48,7 @@ namespace Android.Provider
 
                 public static Bitmap GetBitmap(ContentResolver cr, Android.Net.Uri url) => BitmapFactory.DecodeStream(File.OpenRead(url.Path));
 
-                public static string InsertImage(ContentResolver cr, string imagePath, string name, string description) => Phone.Gallery.Add(imagePath, name)?.ToString();
+                public static string InsertImage(ContentResolver cr, string imagePath, string name, string description) => Phone.Gallery.Add(imagePath, name).ToString();
 
                 public static class InterfaceConsts
                 {
