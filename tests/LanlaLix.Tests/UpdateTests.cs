@@ -23,7 +23,7 @@ namespace LanlaLix.Tests
         public void StartUpAppliesTheServersNewerPages()
         {
             using var site = new Site().With("/app/index.html", "text/html", NewHome).With("/app/style.css", "text/css", "body {}\n")
-                .With("/app/HUpdate.LocalList.xml", "text/xml", List("2", ("index.html", Hash(NewHome)), ("style.css", Hash("body {}\n"))));
+                .With("/app/HUpdate.LocalList.xml", "text/xml", List("2", ("index.html", Hash(NewHome)), ("style.css", Hash("body {}\n")), ("me.html", "")));
             var data = DeviceRun.NewDataFolder();
 
             var output = DeviceRun.Run(data);
@@ -32,6 +32,8 @@ namespace LanlaLix.Tests
             Assert.Equal("body {}\n\n:root { --status-bar-height: 1.0rem; }", File.ReadAllText(Path.Combine(data, "cache", "style.css")));
             Assert.Contains("<Version>2</Version>", File.ReadAllText(Path.Combine(data, "cache", "HUpdate.LocalList.xml")));
             Assert.False(File.Exists(Path.Combine(data, "cache", "index.html.hbak")));
+            Assert.False(File.Exists(Path.Combine(data, "cache", "me.html")));
+            Assert.Equal(CheckUpdateStatus.NoUpdate, new UpdateChecker().CheckUpdate("http://localhost:8080/app/", "HUpdate.LocalList.xml", Path.Combine(data, "cache")).Status);
         }
 
         [Fact]
@@ -52,6 +54,34 @@ namespace LanlaLix.Tests
                 Assert.Contains("page: http://localhost:8080/app/index.html 首页\n", DeviceRun.Run(data));
 
             Assert.Equal(bundled, File.ReadAllText(Path.Combine(data, "cache", "HUpdate.LocalList.xml")));
+        }
+
+        [Fact]
+        public void WithoutALocalListEveryFileIsDownloadedWithItsProgress()
+        {
+            var folder = DeviceRun.NewDataFolder();
+            var progress = new System.Collections.Concurrent.ConcurrentQueue<int>();
+            using var site = new Site().With("/app/index.html", "text/html", NewHome);
+
+            Assert.True(new UpdateChecker().DoUpdate("http://localhost:8080/", Encoding.UTF8.GetBytes(List("2", ("index.html", Hash(NewHome)))), folder, folder, null, progress.Enqueue));
+
+            Assert.Equal(NewHome, File.ReadAllText(Path.Combine(folder, "index.html")));
+            Assert.NotEmpty(progress);
+        }
+
+        [Fact]
+        public void AFailedMoveRemovesTheNewFilesAndKeepsTheOldList()
+        {
+            var folder = DeviceRun.NewDataFolder();
+            var local = List("1", ("index.html", Hash("old")));
+            File.WriteAllText(Path.Combine(folder, "HUpdate.LocalList.xml"), local);
+            Directory.CreateDirectory(Path.Combine(folder, "images"));
+            using var site = new Site().With("/app/new.html", "text/html", NewHome).With("/app/images", "text/html", NewHome);
+
+            Assert.False(new UpdateChecker().DoUpdate("http://localhost:8080/", Encoding.UTF8.GetBytes(List("2", ("new.html", Hash(NewHome)), ("images", Hash(NewHome)))), folder, folder, null, null));
+
+            Assert.False(File.Exists(Path.Combine(folder, "new.html")));
+            Assert.Equal(local, File.ReadAllText(Path.Combine(folder, "HUpdate.LocalList.xml")));
         }
 
         [Fact]

@@ -124,10 +124,7 @@ namespace net.draleto.HUpdate
                             fileItem.InheritedFrom = null;
                         }
 
-                        if (!string.IsNullOrEmpty(fileItem.Hash))
-                        {
-                            fileItems.Add(fileItem);
-                        }
+                        fileItems.Add(fileItem);
                     }
 
                     self.FileItems = fileItems.ToArray();
@@ -181,10 +178,7 @@ namespace net.draleto.HUpdate
                         fileItem.InheritedFrom = null;
                     }
 
-                    if (!string.IsNullOrEmpty(fileItem.Hash))
-                    {
-                        fileItems.Add(fileItem);
-                    }
+                    fileItems.Add(fileItem);
                 }
 
                 self.FileItems = fileItems.ToArray();
@@ -228,10 +222,15 @@ namespace net.draleto.HUpdate
 
             foreach (FileItem remoteItem in remote.FileItems)
             {
-                // 无hash意味着需要删除
+                // 无hash意味着需要删除（本地列表中已没有此文件时无需更新）
                 if (string.IsNullOrEmpty(remoteItem.Hash))
                 {
-                    return true;
+                    FileItem deletedItem = null;
+                    if (FileMap.TryGetValue(remoteItem.RelativePath, out deletedItem) && !string.IsNullOrEmpty(deletedItem.Hash))
+                    {
+                        return true;
+                    }
+                    continue;
                 }
 
                 FileItem localItem = null;
@@ -348,6 +347,10 @@ namespace net.draleto.HUpdate
                                 result.RawData = data;
                             }
                         }
+                        else
+                        {
+                            result.Status = CheckUpdateStatus.Error;
+                        }
                     }
                 }
                 catch (Exception e)
@@ -380,6 +383,7 @@ namespace net.draleto.HUpdate
         public bool DoUpdate(string server, byte[] updateData, string localFolder, string downloadBasePath, UpdateDetailInfoDelegate deleDetail, UpdateDownloadProgressDelegate deleProgress)
         {
             bool errorInUpdate;
+            cancelUpdate = false;
             cancelPreDownload = false;
 
             if (string.IsNullOrEmpty(localFolder))
@@ -410,7 +414,7 @@ namespace net.draleto.HUpdate
 
 
             // 没有差异则不更新
-            if (!localList.IsUpdated(remoteList))
+            if (!UpdateFileListReader.IsUpdated(localList, remoteList))
             {
                 return false;
             }
@@ -420,7 +424,7 @@ namespace net.draleto.HUpdate
             foreach (FileItem i in remoteList.FileItems)
             {
                 FileItem localItem = null;
-                localList.FileMap.TryGetValue(i.RelativePath, out localItem);
+                localList?.FileMap.TryGetValue(i.RelativePath, out localItem);
                 if (localItem != null && string.IsNullOrEmpty(localItem.Hash) && string.IsNullOrEmpty(i.Hash))
                 {
                     continue;
@@ -568,7 +572,7 @@ namespace net.draleto.HUpdate
                             try
                             {
                                 if (deleDetail != null) deleDetail.Invoke(string.Format("[{0}/{1}]正在下载：{2}", currentFileIndex, downloadItems.Count, i.RelativePath));
-                                wc.DownloadFile(new Uri(i.RemoteFileUrl(server)), i.TempFilePath);
+                                wc.DownloadFileTaskAsync(new Uri(i.RemoteFileUrl(server)), i.TempFilePath).GetAwaiter().GetResult();
                                 if (failed)
                                 {
                                     throw failException == null ? new Exception("No error message.") : failException;
@@ -689,7 +693,7 @@ namespace net.draleto.HUpdate
             foreach (FileItem i in remoteList.FileItems)
             {
                 FileItem localItem = null;
-                localList.FileMap.TryGetValue(i.RelativePath, out localItem);
+                localList?.FileMap.TryGetValue(i.RelativePath, out localItem);
                 if (localItem == null || localItem.Hash != i.Hash)
                 {
                     DownloadedFileItem newItem = new DownloadedFileItem(i);
@@ -806,7 +810,7 @@ namespace net.draleto.HUpdate
             if (failed)
             {
                 if (deleDetail != null) deleDetail.Invoke("更新过程出错，还原旧文件...");
-                // 恢复备份文件
+                // 恢复备份文件，移除本次新增的文件
                 foreach (DownloadedFileItem i in downloadItems)
                 {
                     string fileFullPath = Path.Combine(localFolder, i.RelativePath);
@@ -829,20 +833,34 @@ namespace net.draleto.HUpdate
                             if (deleDetail != null) deleDetail.Invoke(string.Format("还原文件{0}时出现了{1}错误，错误信息：{2}", fileBackupPath, e.GetType().FullName, e.Message));
                         }
                     }
+                    else if (!string.IsNullOrEmpty(i.Hash) && !File.Exists(i.TempFilePath))
+                    {
+                        try
+                        {
+                            File.Delete(fileFullPath);
+                        }
+                        catch (Exception e)
+                        {
+                            if (deleDetail != null) deleDetail.Invoke(string.Format("删除新文件{0}时出现了{1}错误，错误信息：{2}", fileFullPath, e.GetType().FullName, e.Message));
+                        }
+                    }
                 }
             }
 
-            // 保存xml文件
-            try
+            // 保存xml文件（出错时保留旧列表，以便下次重新更新）
+            if (!failed)
             {
-                using (FileStream fs = new FileStream(Path.Combine(localFolder, "HUpdate.LocalList.xml"), FileMode.Create, FileAccess.Write))
+                try
                 {
-                    fs.Write(updateData, 0, updateData.Length);
+                    using (FileStream fs = new FileStream(Path.Combine(localFolder, "HUpdate.LocalList.xml"), FileMode.Create, FileAccess.Write))
+                    {
+                        fs.Write(updateData, 0, updateData.Length);
+                    }
                 }
-            }
-            catch (Exception)
-            {
-                if (deleDetail != null) deleDetail.Invoke("Error saving xml file.");
+                catch (Exception)
+                {
+                    if (deleDetail != null) deleDetail.Invoke("Error saving xml file.");
+                }
             }
 
             // 删除临时文件
