@@ -520,7 +520,7 @@ namespace StandIn
 
         class FileInput : Java.Lang.Object, IValueCallback
         {
-            public void OnReceiveValue(Java.Lang.Object value) => Print("chooser", "the page's file input got " + value);
+            public void OnReceiveValue(Java.Lang.Object value) => Print("chooser", "the page's file input got " + (value?.ToString() ?? "nothing"));
         }
 
         static void Request(string url)

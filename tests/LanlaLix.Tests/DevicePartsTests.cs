@@ -51,12 +51,12 @@ namespace LanlaLix.Tests
         [Fact]
         public void ThePickedFileReachesThePageFromATabAndFromAWindow()
         {
-            var output = DeviceRun.Run(DeviceRun.NewDataFolder(), "choose", "cancel", "choose", "pick /tmp/a.png", $"tap {S}topic.html", "choose", "pick /tmp/b.png");
+            var output = DeviceRun.Run(DeviceRun.NewDataFolder(), "choose", "cancel", "choose", "pick /tmp/a.png", $"tap {S}topic.html", "choose", "cancel", "choose", "pick /tmp/b.png");
 
-            Assert.Equal(4, output.Split("intent: file picker image/*").Length);
-            Assert.Contains("chooser: the page's file input got [file:///tmp/a.png]\n", output);
-            Assert.Contains("chooser: the page's file input got [file:///tmp/b.png]\n", output);
-            Assert.Equal(3, output.Split("chooser:").Length);
+            Assert.Equal(5, output.Split("intent: file picker image/*").Length);
+            Assert.Contains("chooser: the page's file input got nothing\nintent: file picker image/*\nchooser: the page's file input got [file:///tmp/a.png]\n", output);
+            Assert.Contains("chooser: the page's file input got nothing\nintent: file picker image/*\nchooser: the page's file input got [file:///tmp/b.png]\n", output);
+            Assert.Equal(5, output.Split("chooser:").Length);
         }
 
         [Fact]

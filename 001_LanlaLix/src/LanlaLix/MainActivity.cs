@@ -322,11 +322,8 @@ namespace LanlaLix
                 Android.Net.Uri result = data == null || resultCode != Result.Ok ? null : data.Data;
                 if (_handler.FileChooserCallback != null)
                 {
-                    if (result != null)
-                    {
-                        _handler.FileChooserCallback.OnReceiveValue(new Android.Net.Uri[] { result });
-                        _handler.FileChooserCallback = null;
-                    }
+                    _handler.FileChooserCallback.OnReceiveValue(result == null ? null : new Android.Net.Uri[] { result });
+                    _handler.FileChooserCallback = null;
                 }
             }
         }

@@ -250,9 +250,9 @@ namespace LanlaLix
             if (requestCode == MainActivity.FILECHOOSER_RESULTCODE)
             {
                 Android.Net.Uri result = data == null || resultCode != Result.Ok ? null : data.Data;
-                if (_handler.FileChooserCallback != null && result != null)
+                if (_handler.FileChooserCallback != null)
                 {
-                    _handler.FileChooserCallback.OnReceiveValue(new Android.Net.Uri[] { result });
+                    _handler.FileChooserCallback.OnReceiveValue(result == null ? null : new Android.Net.Uri[] { result });
                     _handler.FileChooserCallback = null;
                 }
             }
