@@ -14,6 +14,8 @@ namespace Android.App
 {
     public enum Result { Canceled = 0, Ok = -1 }
 
+    public enum DownloadStatus { Successful = 8, Failed = 16 }
+
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute { }
 
@@ -113,6 +115,7 @@ namespace Android.App
         public const string ExtraDownloadId = "extra_download_id";
         public const string ColumnLocalUri = "local_uri";
         public const string ColumnTitle = "title";
+        public const string ColumnStatus = "status";
 
         public long Enqueue(Request request) => Phone.Download(request.Uri);
 

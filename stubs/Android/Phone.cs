@@ -383,9 +383,18 @@ namespace StandIn
             InBackground(() =>
             {
                 var path = Path.Combine(DataDir, "downloads", id + "-" + title);
-                File.WriteAllBytes(path, Http.GetByteArrayAsync(uri.ToString()).GetAwaiter().GetResult());
+                try
+                {
+                    File.WriteAllBytes(path, Http.GetByteArrayAsync(uri.ToString()).GetAwaiter().GetResult());
+                    Print("download", $"{uri} saved as {title}");
+                }
+                catch (HttpRequestException e)
+                {
+                    // A failed download completes too: with status Failed and no local file.
+                    path = null;
+                    Print("download", $"{uri} failed: {e.Message}");
+                }
                 lock (Downloads) Downloads.Add((id, title, path));
-                Print("download", $"{uri} saved as {title}");
                 Broadcast(Application.Context, new Intent("android.intent.action.DOWNLOAD_COMPLETE").PutExtra(DownloadManager.ExtraDownloadId, id));
             });
             return id;
@@ -396,8 +405,9 @@ namespace StandIn
             lock (Downloads)
                 return new Rows(Downloads.Where(d => ids.Contains(d.Id)).Select(d => new Dictionary<string, string>
                 {
-                    [DownloadManager.ColumnLocalUri] = "file://" + d.Path,
-                    [DownloadManager.ColumnTitle] = d.Title
+                    [DownloadManager.ColumnLocalUri] = d.Path == null ? null : "file://" + d.Path,
+                    [DownloadManager.ColumnTitle] = d.Title,
+                    [DownloadManager.ColumnStatus] = ((int)(d.Path == null ? DownloadStatus.Failed : DownloadStatus.Successful)).ToString()
                 }));
         }
 

@@ -16,11 +16,13 @@ namespace LanlaLix.Tests
             using var site = new Site().With("/img/cat.jpg", "image/jpeg", Cat);
             var data = DeviceRun.NewDataFolder();
 
-            var output = DeviceRun.Run(data, "tap http://localhost:8080/img/cat.jpg", "allow", "tap http://localhost:8080/img/cat.jpg", "dialog 好的");
+            var output = DeviceRun.Run(data, "tap http://localhost:8080/img/cat.jpg", "allow", "tap http://localhost:8080/img/cat.jpg", "dialog 好的",
+                "tap http://localhost:8080/img/gone.jpg", "dialog 好的");
 
             Assert.Contains("permission: TabActivity asks android.permission.WRITE_EXTERNAL_STORAGE, android.permission.READ_EXTERNAL_STORAGE (666)", output);
             Assert.Contains("dialog: 保存图片 | 将这张照片保存到相册？ | [好的] [取消]\ndownload: http://localhost:8080/img/cat.jpg saved as cat.jpg\ngallery: added cat.jpg 'cat.jpg'\ntoast: 图片已保存到相册\n", output);
             Assert.Equal(Cat, File.ReadAllBytes(Path.Combine(data, "storage", "Download", "cat.jpg")));
+            Assert.EndsWith("download: http://localhost:8080/img/gone.jpg failed: Response status code does not indicate success: 404 (Not Found).\n", output);
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace LanlaLix
 				var cursor = dm.InvokeQuery(query);
 				if (cursor != null)
 				{
-					if (cursor.MoveToFirst())
+					if (cursor.MoveToFirst() && cursor.GetInt(cursor.GetColumnIndex(DownloadManager.ColumnStatus)) == (int)DownloadStatus.Successful)
 					{
 						// Reads the file that DownloadManager saved and the title of that download
 						// for the copy written below.
@@ -56,11 +56,12 @@ namespace LanlaLix
 						// well, so it appears in the media library.
 						String localUrl = MediaStore.Images.Media.InsertImage(context.ContentResolver, file.Path, title, null);
 						Intent mediaScanIntent = new Intent(Intent.ActionMediaScannerScanFile);
-						Android.Net.Uri contentUri = Android.Net.Uri.Parse(file.Path);
+						Android.Net.Uri contentUri = Android.Net.Uri.FromFile(file);
 						mediaScanIntent.SetData(contentUri);
 						context.SendBroadcast(mediaScanIntent);
 						Android.Widget.Toast.MakeText(context, "图片已保存到相册", ToastLength.Short).Show();
 					}
+					cursor.Close();
 				}
 			}
 		}
