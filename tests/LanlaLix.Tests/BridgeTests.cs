@@ -49,7 +49,7 @@ namespace LanlaLix.Tests
             Assert.Contains("<title>登录</title>", answers[4]);
             Assert.Contains("<title>登录</title>", answers[5]);
             Assert.Contains("<title>首页</title>", answers[6]);
-            Assert.Contains("<title>登录</title>", answers[7]);
+            Assert.Contains("<title>菜单</title>", answers[7]);
         }
 
         [Fact]

@@ -172,7 +172,7 @@ namespace LanlaLix {
                 var buffer = new byte[bufferSize];
                 var read = data.Read(buffer, 0, bufferSize);
                 stream.Write(buffer, 0, read);
-                while (read == bufferSize) {
+                while (read > 0) {
                     read = data.Read(buffer, 0, bufferSize);
                     stream.Write(buffer, 0, read);
                 }
@@ -404,7 +404,7 @@ namespace LanlaLix {
         }
 
         public virtual void OnFileSelected(string name) {
-            RunJavascript($"appendImage('{name}')");
+            RunJavascript($"appendImage({JsonConvert.ToString(name ?? string.Empty, '\'')})");
         }
 
         public virtual void OnLoggedInWith(string code, string type) {
@@ -443,7 +443,7 @@ namespace LanlaLix {
                 // Match every name-value pair - there will typically be several in a single string
                 var nameValuePair = cookie.Split(';');
                 foreach (var item in nameValuePair) {
-                    var data = item.Split('=');
+                    var data = item.Split(new[] { '=' }, 2);
                     var d = data[0].Trim();
                     if (!string.IsNullOrEmpty(d)) {
                         // Split the name-value pair into its two components - name and value, obviously
@@ -543,7 +543,7 @@ namespace LanlaLix {
                     var name = string.Format("{0}{1}_{2}", Scheme, proxy.Key, "proxy");
                     if (url.StartsWith(name)) {
                         var purl = proxy.Value + url.Substring(name.Length + 1);
-                        var presp = LoadRemoteUrl(purl);
+                        using var presp = LoadRemoteUrl(purl);
                         var s = presp.GetResponseStream();
                         var mem = new MemoryStream(presp.ContentLength > 0 ? (int)presp.ContentLength : 0);
                         s.CopyTo(mem);
@@ -841,7 +841,7 @@ namespace LanlaLix {
 
         [HybridView("menu")]
         public string Menu() {
-            return StreamToString(LoadCachedFileStream("login.html"));
+            return StreamToString(LoadCachedFileStream("menu.html"));
         }
 
 
