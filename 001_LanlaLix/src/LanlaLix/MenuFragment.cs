@@ -50,6 +50,7 @@ namespace LanlaLix
         public void LoadUrl(string url)
         {
             Url = url;
+            Html = null;
             if (_handler != null)
                 _handler.LoadUrl(Url, false, OpenDirection.Right);
         }

@@ -99,7 +99,7 @@ namespace LanlaLix
                 {
                     if (!string.IsNullOrEmpty(image))
                     {
-                        var response = WebEventHandlerBase.LoadRemoteUrl(image);
+                        using var response = WebEventHandlerBase.LoadRemoteUrl(image);
                         var remoteStream = response.GetResponseStream();
                         remoteStream.CopyTo(stream);
                         stream.Position = 0;
@@ -138,7 +138,7 @@ namespace LanlaLix
                 {
                     if (!string.IsNullOrEmpty(image))
                     {
-                        var response = WebEventHandlerBase.LoadRemoteUrl(image);
+                        using var response = WebEventHandlerBase.LoadRemoteUrl(image);
                         var remoteStream = response.GetResponseStream();
                         remoteStream.CopyTo(stream);
                         stream.Position = 0;
@@ -177,7 +177,7 @@ namespace LanlaLix
                 {
                     if (!string.IsNullOrEmpty(image))
                     {
-                        var response = WebEventHandlerBase.LoadRemoteUrl(image);
+                        using var response = WebEventHandlerBase.LoadRemoteUrl(image);
                         var remoteStream = response.GetResponseStream();
                         remoteStream.CopyTo(stream);
                         stream.Position = 0;

@@ -335,8 +335,8 @@ namespace LanlaLix
                     // The download is synchronous and runs on the caller's thread; any network or
                     // I/O failure here throws before the chooser opens.
                     var req = new HttpWebRequest(new System.Uri(image));
-                    var rs = req.GetResponse().GetResponseStream();
-                    var fs = new System.IO.FileStream(thumb, System.IO.FileMode.Create);
+                    using var rs = req.GetResponse().GetResponseStream();
+                    using var fs = new System.IO.FileStream(thumb, System.IO.FileMode.Create);
                     rs.CopyTo(fs);
                     fs.Flush();
                     fs.Close();
@@ -439,7 +439,7 @@ namespace LanlaLix
             {
                 if (!string.IsNullOrEmpty(image))
                 {
-                    var response = LoadRemoteUrl(image);
+                    using var response = LoadRemoteUrl(image);
                     var stream = response.GetResponseStream();
                     stream.CopyTo(bitmap);
                     // Rewind after copying, or DecodeStream would start at the end and return no

@@ -68,14 +68,17 @@ namespace LanlaLix
             {
                 if (_handler.IsLoading)
                 {
-                    _handler.OnLoadCompleted += (s, u) =>
+                    WebEventHandlerBase.LoadUrlHandler onLoaded = null;
+                    onLoaded = (s, u) =>
                     {
+                        _handler.OnLoadCompleted -= onLoaded;
                         if (!string.IsNullOrEmpty(WebEventHandlerBase.JavaScript))
                         {
                             _handler.RunJavascript(WebEventHandlerBase.JavaScript);
                             WebEventHandlerBase.JavaScript = string.Empty;
                         }
                     };
+                    _handler.OnLoadCompleted += onLoaded;
                 }
                 else
                 {
