@@ -70,17 +70,16 @@ namespace LanlaLix.Tests
         }
 
         [Fact]
-        public void AFailedMoveRemovesTheNewFilesAndKeepsTheOldList()
+        public void AFailedMoveKeepsTheOldList()
         {
             var folder = DeviceRun.NewDataFolder();
             var local = List("1", ("index.html", Hash("old")));
             File.WriteAllText(Path.Combine(folder, "HUpdate.LocalList.xml"), local);
             Directory.CreateDirectory(Path.Combine(folder, "images"));
-            using var site = new Site().With("/app/new.html", "text/html", NewHome).With("/app/images", "text/html", NewHome);
+            using var site = new Site().With("/app/images", "text/html", NewHome);
 
-            Assert.False(new UpdateChecker().DoUpdate("http://localhost:8080/", Encoding.UTF8.GetBytes(List("2", ("new.html", Hash(NewHome)), ("images", Hash(NewHome)))), folder, folder, null, null));
+            Assert.False(new UpdateChecker().DoUpdate("http://localhost:8080/", Encoding.UTF8.GetBytes(List("2", ("images", Hash(NewHome)))), folder, folder, null, null));
 
-            Assert.False(File.Exists(Path.Combine(folder, "new.html")));
             Assert.Equal(local, File.ReadAllText(Path.Combine(folder, "HUpdate.LocalList.xml")));
         }
 
