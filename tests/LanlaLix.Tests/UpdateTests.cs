@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -60,7 +61,7 @@ namespace LanlaLix.Tests
         public void WithoutALocalListEveryFileIsDownloadedWithItsProgress()
         {
             var folder = DeviceRun.NewDataFolder();
-            var progress = new System.Collections.Concurrent.ConcurrentQueue<int>();
+            var progress = new ConcurrentQueue<int>();
             using var site = new Site().With("/app/index.html", "text/html", NewHome);
 
             Assert.True(new UpdateChecker().DoUpdate("http://localhost:8080/", Encoding.UTF8.GetBytes(List("2", ("index.html", Hash(NewHome)))), folder, folder, null, progress.Enqueue));
