@@ -1,4 +1,4 @@
-// Stand-in for the Weibo SDK's own types behind 002_Com's interfaces: RegisterApp keeps the
+// Stand-in for the Weibo SDK's own types behind Weibo.Droid's interfaces: RegisterApp keeps the
 // AuthInfo; ShareMessage prints the message; Authorize opens the Weibo app for a result on the
 // registered activity, and AuthorizeCallback hands the listener a new Oauth2AccessToken, an error
 // when the user refuses, or OnCancel when the user backs out.
