@@ -227,7 +227,7 @@ namespace Android.Content.Res
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { JellyBean = 16, Kitkat = 19, Lollipop = 21, M = 23, P = 28 }
+    public enum BuildVersionCodes { JellyBean = 16, JellyBeanMr1 = 17, Kitkat = 19, Lollipop = 21, M = 23, P = 28 }
 
     public static class Build
     {

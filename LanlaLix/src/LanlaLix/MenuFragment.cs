@@ -31,7 +31,7 @@ namespace LanlaLix
             View view = inflater.Inflate(Resource.Layout.Menu, container, false);
             _webView = view.FindViewById<WebView>(Resource.Id.tinaWebView);
             _webView.Settings.UserAgentString += " Breeze.Android";
-            if ((int)Build.VERSION.SdkInt >= 16)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
                 _webView.Settings.AllowUniversalAccessFromFileURLs = true;
             _handler = new WebEventHandler(_webView, null);
             _handler.IsMenu = true;

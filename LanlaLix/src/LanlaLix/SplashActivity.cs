@@ -62,7 +62,7 @@ namespace LanlaLix
         public DisplayMetrics GetDisplayMetrics()
         {
             DisplayMetrics dm = new DisplayMetrics();
-            if ((int)Build.VERSION.SdkInt >= 17)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBeanMr1)
             {
                 WindowManager.DefaultDisplay.GetRealMetrics(dm);
             }

@@ -816,7 +816,7 @@ namespace LanlaLix
 					{
 						// On API 21 and later, explicit headers stop the web view from caching
 						// locally served content and give it the exact body length.
-						if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+						if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
 						{
 							var _headers = new Dictionary<string, string>();
 							_headers.Add("Cache-Control", "max-age=0, private, must-revalidate");
@@ -871,7 +871,7 @@ namespace LanlaLix
 				imageIntent.SetType("image/*");
 				_handler._activity.StartActivityForResult(
 					Intent.CreateChooser(imageIntent, "Image Chooser"),
-					1
+					MainActivity.FILECHOOSER_RESULTCODE
 				);
 
 			}

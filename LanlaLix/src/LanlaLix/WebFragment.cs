@@ -140,7 +140,7 @@ namespace LanlaLix
 
                 _progress = _rootView.FindViewById<ProgressBar > (Resource.Id.progress);
 
-                if ((int)Build.VERSION.SdkInt >= 16)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
                     _webView.Settings.AllowUniversalAccessFromFileURLs = true;
 
                 _handler = new WebEventHandler(_webView, this);
@@ -211,7 +211,7 @@ namespace LanlaLix
                 handler?.Invoke(v.ToString());
             };
 
-            if ((int)Build.VERSION.SdkInt >= 19)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.Kitkat)
             {
                 _webView.EvaluateJavascript(action, resultHandler);
             }
