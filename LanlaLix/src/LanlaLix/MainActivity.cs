@@ -19,7 +19,7 @@ using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 namespace LanlaLix
 {
-    [Activity(Label = "次元岛", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait, ConfigurationChanges = (Android.Content.PM.ConfigChanges)(Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.Orientation), Theme = "@style/AnimActivityTheme", Icon = "@drawable/icon", ResizeableActivity = true)]
+    [Activity(Label = "次元岛", ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait, ConfigurationChanges = Android.Content.PM.ConfigChanges.ScreenSize | Android.Content.PM.ConfigChanges.Orientation, Theme = "@style/AnimActivityTheme", Icon = "@drawable/icon", ResizeableActivity = true)]
     public class MainActivity : AppCompatActivity, IWebWindow, Android.Views.IMenuItemOnMenuItemClickListener, IDownloadListener, IUiListener, IWbAuthListener
     {
         public const int FILECHOOSER_RESULTCODE = 1;
@@ -179,8 +179,8 @@ namespace LanlaLix
                     var meizuFlags = lp.Class.GetDeclaredField("meizuFlags");
                     darkFlag.Accessible = true;
                     meizuFlags.Accessible = true;
-                    var bit = (int)darkFlag.GetInt(null);
-                    var value = (int)meizuFlags.GetInt(lp);
+                    var bit = darkFlag.GetInt(null);
+                    var value = meizuFlags.GetInt(lp);
                     if (dark)
                     {
                         value |= bit;
@@ -209,10 +209,9 @@ namespace LanlaLix
                 var clazz = window.Class;
                 try
                 {
-                    var darkModeFlag = 0;
                     var layoutParams = Java.Lang.Class.ForName("android.view.MiuiWindowManager$LayoutParams");
                     var field = layoutParams.GetField("EXTRA_FLAG_STATUS_BAR_DARK_MODE");
-                    darkModeFlag = field.GetInt(layoutParams);
+                    var darkModeFlag = field.GetInt(layoutParams);
                     var extraFlagField = clazz.GetMethod("setExtraFlags", Java.Lang.Integer.Type, Java.Lang.Integer.Type);
 
                     if (dark)
@@ -299,7 +298,7 @@ namespace LanlaLix
                 window.ClearFlags(Android.Views.WindowManagerFlags.TranslucentStatus);
                 window.AddFlags(Android.Views.WindowManagerFlags.DrawsSystemBarBackgrounds);
                 var systemUiVisibility = window.DecorView.SystemUiVisibility | (StatusBarVisibility)(SystemUiFlags.LayoutFullscreen | SystemUiFlags.LayoutStable);
-                window.DecorView.SystemUiVisibility = (StatusBarVisibility)systemUiVisibility;
+                window.DecorView.SystemUiVisibility = systemUiVisibility;
                 window.SetStatusBarColor(Android.Graphics.Color.Transparent);//设置透明
             }
             else
@@ -755,8 +754,7 @@ namespace LanlaLix
         {
             Android.Graphics.Rect rect = new Android.Graphics.Rect();
             _child.GetWindowVisibleDisplayFrame(rect);
-            int screenHeight = rect.Bottom - rect.Top;
-            return screenHeight;
+            return rect.Bottom - rect.Top;
         }
     }
 }

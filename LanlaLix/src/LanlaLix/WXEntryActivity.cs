@@ -117,7 +117,7 @@ namespace LanlaLix
                 req.Transaction = BuildTransaction("webpage");
                 req.Message = msg;
                 req.Scene = SendMessageToWX.Req.WXSceneSession;
-                bool ret = _weChatApi.SendReq(req);
+                _weChatApi.SendReq(req);
             }
             Finish();
         }
@@ -156,7 +156,7 @@ namespace LanlaLix
                 req.Transaction = BuildTransaction("webpage");
                 req.Message = msg;
                 req.Scene = SendMessageToWX.Req.WXSceneTimeline;
-                bool ret = _weChatApi.SendReq(req);
+                _weChatApi.SendReq(req);
             }
             Finish();
         }
@@ -195,7 +195,7 @@ namespace LanlaLix
                 req.Transaction = BuildTransaction("webpage");
                 req.Message = msg;
                 req.Scene = SendMessageToWX.Req.WXSceneFavorite;
-                bool ret = _weChatApi.SendReq(req);
+                _weChatApi.SendReq(req);
             }
             Finish();
         }

@@ -557,8 +557,7 @@ namespace LanlaLix
 			dlg.SetTitle(title);
 			dlg.SetPositiveButton("OK", (d, e) =>
 			{
-				var _d = (Dialog)d;
-				_d.Dismiss();
+				((Dialog)d).Dismiss();
 			});
 			var dialog = dlg.Create();
 			dialog.Show();
@@ -637,7 +636,7 @@ namespace LanlaLix
             }
             if (activity != null)
             {
-                if (ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.AccessFineLocation) != (int)Android.Content.PM.Permission.Granted)
+                if (ContextCompat.CheckSelfPermission(activity, Android.Manifest.Permission.AccessFineLocation) != Android.Content.PM.Permission.Granted)
                 {
                     activity.RequestPermissions(new string[] { Manifest.Permission.AccessFineLocation }, 666);
                     return string.Empty;
@@ -702,7 +701,7 @@ namespace LanlaLix
         {
             // When storage permission is missing, the call only requests it and returns; the user
             // has to trigger the save again after granting.
-            if (ContextCompat.CheckSelfPermission(CurrentActivity, Manifest.Permission.WriteExternalStorage) != (int)Permission.Granted)
+            if (ContextCompat.CheckSelfPermission(CurrentActivity, Manifest.Permission.WriteExternalStorage) != Permission.Granted)
             {
                 ActivityCompat.RequestPermissions(CurrentActivity, new string[] { Manifest.Permission.WriteExternalStorage, Manifest.Permission.ReadExternalStorage }, 666);
             }
@@ -722,13 +721,11 @@ namespace LanlaLix
                     request.AllowScanningByMediaScanner();
                     dm.Enqueue(request);
 
-                    var _d = (Dialog)d;
-                    _d.Dismiss();
+                    ((Dialog)d).Dismiss();
                 });
                 dlg.SetNegativeButton("取消", (d, e) =>
                 {
-                    var _d = (Dialog)d;
-                    _d.Dismiss();
+                    ((Dialog)d).Dismiss();
                 });
 
                 var dialog = dlg.Create();

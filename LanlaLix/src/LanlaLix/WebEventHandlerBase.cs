@@ -91,8 +91,7 @@ namespace LanlaLix {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
             request.Referer = Scheme;
-            WebResponse response = request.GetResponse();
-            return response;
+            return request.GetResponse();
         }
 
         private static void LoadSchemes() {
@@ -745,8 +744,7 @@ namespace LanlaLix {
         public static event EventHandler OnUpdateCompleted;
 
         public static async void UpdateLocalPackage() {
-            Task assetUpdateTask = Task.Run(() => { CheckUpdate(); });
-            await assetUpdateTask;
+            await Task.Run(() => { CheckUpdate(); });
         }
 
         public static string androidStatusBarHeight { get; set; }
