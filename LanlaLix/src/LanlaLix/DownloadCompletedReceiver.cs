@@ -37,8 +37,8 @@ namespace LanlaLix
 					{
 						// Reads the file that DownloadManager saved and the title of that download
 						// for the copy written below.
-						var loactionUriString = cursor.GetString(cursor.GetColumnIndex(DownloadManager.ColumnLocalUri));
-						var locationUri = Android.Net.Uri.Parse(loactionUriString);
+						var locationUriString = cursor.GetString(cursor.GetColumnIndex(DownloadManager.ColumnLocalUri));
+						var locationUri = Android.Net.Uri.Parse(locationUriString);
 
 						var title = cursor.GetString(cursor.GetColumnIndex(DownloadManager.ColumnTitle));
 

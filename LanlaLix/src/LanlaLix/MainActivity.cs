@@ -212,12 +212,12 @@ namespace LanlaLix
                     var layoutParams = Java.Lang.Class.ForName("android.view.MiuiWindowManager$LayoutParams");
                     var field = layoutParams.GetField("EXTRA_FLAG_STATUS_BAR_DARK_MODE");
                     var darkModeFlag = field.GetInt(layoutParams);
-                    var extraFlagField = clazz.GetMethod("setExtraFlags", Java.Lang.Integer.Type, Java.Lang.Integer.Type);
+                    var setExtraFlags = clazz.GetMethod("setExtraFlags", Java.Lang.Integer.Type, Java.Lang.Integer.Type);
 
                     if (dark)
-                        extraFlagField.Invoke(window, darkModeFlag, darkModeFlag);
+                        setExtraFlags.Invoke(window, darkModeFlag, darkModeFlag);
                     else
-                        extraFlagField.Invoke(window, 0, darkModeFlag);
+                        setExtraFlags.Invoke(window, 0, darkModeFlag);
                     result = true;
                 }
                 catch (Exception)

@@ -671,11 +671,11 @@ namespace LanlaLix
 		{
 			if (_activity is MainActivity)
 			{
-				var A = _activity as MainActivity;
-				Tencent.Login(A, QQ_SCOPE, A);
+				var mainActivity = _activity as MainActivity;
+				Tencent.Login(mainActivity, QQ_SCOPE, mainActivity);
 				// The flag is set after Login is called, but the login result arrives later
 				// through the activity callback.
-				A.IsTencentInitialized = true;
+				mainActivity.IsTencentInitialized = true;
 			}
 		}
 
@@ -691,9 +691,9 @@ namespace LanlaLix
 		{
 			if (_activity is MainActivity)
 			{
-				var A = _activity as MainActivity;
-				A.IsWeiboInitialized = true;
-				Weibo.Authorize(A);
+				var mainActivity = _activity as MainActivity;
+				mainActivity.IsWeiboInitialized = true;
+				Weibo.Authorize(mainActivity);
 			}
 		}
 

@@ -710,12 +710,12 @@ namespace LanlaLix {
                     return true;
                 }
                 if (url.StartsWith(Host) && !_currentUrl.StartsWith(Scheme)) return false;
-                var currentUrls = string.Empty;
-                var loadUrls = string.Empty;
-                if (!string.IsNullOrEmpty(_currentUrl)) currentUrls = _currentUrl.Split('#')[0];
-                if (!string.IsNullOrEmpty(url)) loadUrls = url.Split('#')[0];
-                if (!string.IsNullOrEmpty(currentUrls) && currentUrls != loadUrls && currentUrls + "/" != loadUrls) {
-                    if (!currentUrls.StartsWith(Host) || loadUrls.Contains("target=self")) return false;
+                var currentUrl = string.Empty;
+                var loadUrl = string.Empty;
+                if (!string.IsNullOrEmpty(_currentUrl)) currentUrl = _currentUrl.Split('#')[0];
+                if (!string.IsNullOrEmpty(url)) loadUrl = url.Split('#')[0];
+                if (!string.IsNullOrEmpty(currentUrl) && currentUrl != loadUrl && currentUrl + "/" != loadUrl) {
+                    if (!currentUrl.StartsWith(Host) || loadUrl.Contains("target=self")) return false;
                     if (url.Contains("target=pop")) {
                         ShowWindowFromBottomToTop(url);
                     } else {
@@ -764,18 +764,18 @@ namespace LanlaLix {
                         if (theEntry.IsDirectory) {
                             continue;
                         }
-                        string directoryName = theEntry.Name;
-                        var pIndex = directoryName.LastIndexOf(Path.DirectorySeparatorChar);
-                        string pathName = pIndex < 0 ? null : directoryName.Substring(0, pIndex);
+                        string entryName = theEntry.Name;
+                        var pIndex = entryName.LastIndexOf(Path.DirectorySeparatorChar);
+                        string pathName = pIndex < 0 ? null : entryName.Substring(0, pIndex);
                         if (pathName != null) {
                             string directoryPath = Path.Combine(cacheDir, pathName);
                             if (!Directory.Exists(directoryPath)) {
                                 Directory.CreateDirectory(directoryPath);
                             }
                         }
-                        var filePath = Path.Combine(cacheDir, directoryName);
+                        var filePath = Path.Combine(cacheDir, entryName);
 
-                        using (FileStream streamWriter = new FileStream(Path.Combine(cacheDir, directoryName), FileMode.Create, FileAccess.Write)) { // 读取文件到cache
+                        using (FileStream streamWriter = new FileStream(Path.Combine(cacheDir, entryName), FileMode.Create, FileAccess.Write)) { // 读取文件到cache
                             int size = 0;
                             do {
                                 size = s.Read(buffer, 0, buffer.Length);

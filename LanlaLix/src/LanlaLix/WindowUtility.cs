@@ -21,11 +21,11 @@ namespace LanlaLix
 
         public static bool NavigationGestureEnabled(Context context)
         {
-            int val = Settings.Global.GetInt(context.ContentResolver, GetDeviceInfo(), 0);
+            int val = Settings.Global.GetInt(context.ContentResolver, GetNavigationGestureSettingName(), 0);
             return val != 0;
         }
 
-        public static String GetDeviceInfo()
+        public static String GetNavigationGestureSettingName()
         {
             String brand = Android.OS.Build.Brand;
             if (string.IsNullOrEmpty(brand))
